@@ -3,7 +3,7 @@ using System.Web;
 using System.Data;
 using System.Collections;
 using Salary.SystemFramework;
-using FileTransport;
+using Fetch.Common.FileTransport;
 
 namespace Fetch.Common.FileTransport
 {

@@ -1,6 +1,6 @@
 using System;
 using Salary.SystemFramework;
-using FileTransport;
+using Fetch.Common.FileTransport;
 using SQLTransportAndExc;
 using System.IO;
 
