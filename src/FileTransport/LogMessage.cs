@@ -41,6 +41,11 @@ namespace Fetch.Common.FileTransport
         /// </summary>
         private System.IO.StreamWriter writer;
 
+        /// <summary>
+        /// 各线程写日志文件时共用的锁
+        /// </summary>
+        private static readonly object fileLock = new object();
+
 		/// <summary>
 		/// 要记录消息类型标记
 		/// </summary>
@@ -103,6 +108,8 @@ namespace Fetch.Common.FileTransport
 			logger.Time=DateTime.Now;
 			logger.Typer=typer;
 			logger.Msg=msg;
+            lock (fileLock)
+            {
             if (File.Exists(logPath))
             {
                 FileInfo file = new FileInfo(logPath);
@@ -128,6 +135,7 @@ namespace Fetch.Common.FileTransport
                 writer.Close();
             }
             return base.Add(logger);
+            }
 		}
 
 

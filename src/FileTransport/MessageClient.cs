@@ -197,7 +197,7 @@ namespace Fetch.Common.FileTransport
             String fileName = file.Name;
 
             //临时文件路径
-            String tempFile = tempFileDir + "\\" + System.Guid.NewGuid() + Tools.getFileExtension(path);
+            String tempFile = Path.Combine(tempFileDir, System.Guid.NewGuid() + Tools.getFileExtension(path));
 
             //创建加密文件
             logMessage.Add("开始对文件"+fileName+"进行加密。");

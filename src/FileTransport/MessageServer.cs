@@ -72,6 +72,12 @@ namespace Fetch.Common.FileTransport
             }
             #endregion
 
+            #region 加载监听地址
+            object serverIP = configs.getConfigValue( "ServerIP");
+            if ( serverIP != null)
+                localIPAddress = IPAddress.Parse( (string)serverIP);
+            #endregion
+
             #region 加载消息监听端口号
             int listenerPort = (int)configs.getConfigValue( "ListenerPort");
             if ( ( listenerPort >= 1025)&&( listenerPort <= 65535))
@@ -144,7 +150,7 @@ namespace Fetch.Common.FileTransport
 		    {
 				IPEndPoint ipEndPoint = new IPEndPoint( localIPAddress, port);	
 				tempListener = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-				tempListener.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.DontLinger, new LingerOption( false, 0));
+				tempListener.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption( false, 0));
 				tempListener.Bind( ipEndPoint);
 				tempListener.Close();
 		        return false;
@@ -172,7 +178,7 @@ namespace Fetch.Common.FileTransport
                 #region 开始监听
                 IPEndPoint ipEndPoint = new IPEndPoint(localIPAddress, listenerPort);	
 				listener = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-				listener.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.DontLinger, new LingerOption( false, 0));
+				listener.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption( false, 0));
 				listener.Bind( ipEndPoint);
 				listener.Listen( listenerNum);	
                 #endregion
@@ -262,6 +268,7 @@ namespace Fetch.Common.FileTransport
 				catch
 				{
 					logMessage.AddERROR("线程【" + currentThread.Name + "】：启动失败!请重新启动服务！");
+					break;
 				}
             }
 		}
@@ -383,7 +390,7 @@ namespace Fetch.Common.FileTransport
 			FileStream fileStream = null;
 			BinaryWriter binaryWriter = null;
 			logMessage.Add( "线程【" + Thread.CurrentThread.Name + "】：开始建立文件监听...");
-			string path = uploadPath + "\\" + fileName;
+			string path = Path.Combine( uploadPath, fileName);
 			if ( isInsideDirectory( uploadPath, path) == false)
 			{
 				logMessage.AddERROR( "线程【" + Thread.CurrentThread.Name + "】：客户端" + clientIPAddress + "上传的文件名" + fileName + "无效！");
@@ -396,7 +403,7 @@ namespace Fetch.Common.FileTransport
 				//若文件监听对象还没创建
 				if ( tcpListener == null)
 				{
-					tcpListener = new TcpListener( Dns.Resolve( Dns.GetHostName()).AddressList[0], fileReceivePort);
+					tcpListener = new TcpListener( localIPAddress, fileReceivePort);
 					tcpListener.Start();
 				}
 				else//若文件监听对象已经创建 则确认其监听状态

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Text;
+using Fetch.Common.FileTransport;
+using Xunit;
+
+namespace Fetch.Common.Tests
+{
+    public class FileUploadTests
+    {
+        private const string FileKey = "filekey1";
+
+        // Starts a MessageServer on free loopback ports; returns its message port
+        private static int StartServer(string root)
+        {
+            int port = TestConfig.FreePort();
+            LogMessage log = new LogMessage(Path.Combine(root, "server.log"));
+            SysConfigurationVector configs = new SysConfigurationVector(TestConfig.Write(Path.Combine(root, "server.xml"),
+                "ServerIP", "System.String", "127.0.0.1",
+                "ListenerPort", "System.Int32", port.ToString(),
+                "FileReceivePort", "System.Int32", TestConfig.FreePort().ToString(),
+                "ListenerNum", "System.Int32", "5",
+                "127.0.0.1_UploadFilePath", "System.String", Path.Combine(root, "upload"),
+                "127.0.0.1_MessageDecKey", "System.String", "c2s-key1",
+                "127.0.0.1_MessageEncKey", "System.String", "s2c-key1"), log);
+            Assert.True(new MessageServer(new DESSecret(), configs, log).listen());
+            return port;
+        }
+
+        // A Service1 whose configuration, under the application's folder, points at the port
+        private static Service1 NewClient(string root, int port, string encKey, string decKey)
+        {
+            string name = Guid.NewGuid().ToString("N");
+            TestConfig.Write(TestConfig.ClientConfigPath("文件传输客户端配置文件", name),
+                "ServerIP", "System.String", "127.0.0.1",
+                "ServerPort", "System.Int32", port.ToString(),
+                "TempFileDir", "System.String", root,
+                "EncMessageKey", "System.String", encKey,
+                "DecMessageKey", "System.String", decKey,
+                "EncFileKey", "System.String", FileKey,
+                "LogFilePath", "System.String", Path.Combine(root, "client.log"));
+            return new Service1(name);
+        }
+
+        private static string NewFile(string root, string name, string text)
+        {
+            string path = Path.Combine(root, name);
+            File.WriteAllText(path, text, Encoding.UTF8);
+            return path;
+        }
+
+        [Fact]
+        public void UploadStoresFileEncryptedAndASecondUploadSucceeds()
+        {
+            string root = TestFolders.New();
+            int port = StartServer(root);
+            Service1 client = NewClient(root, port, "c2s-key1", "s2c-key1");
+            string file = NewFile(root, "工资.txt", "二〇二六年十二月工资表：张三 5000 元");
+
+            Assert.True(client.uploadFile(file));
+            string uploaded = Path.Combine(root, "upload", "工资.txt");
+            Assert.NotEqual(File.ReadAllBytes(file), File.ReadAllBytes(uploaded));
+            string decrypted = Path.Combine(root, "decrypted.txt");
+            Assert.True(client.DesDecrypt(uploaded, decrypted, FileKey));
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(decrypted));
+
+            Assert.True(client.uploadFile(NewFile(root, "second.txt", "again")));
+            Assert.True(File.Exists(Path.Combine(root, "upload", "second.txt")));
+        }
+
+        [Fact]
+        public void UploadFailsWithoutServerMissingFileOrWrongKeys()
+        {
+            string root = TestFolders.New();
+            string file = NewFile(root, "a.txt", "data");
+            Assert.False(NewClient(root, TestConfig.FreePort(), "c2s-key1", "s2c-key1").uploadFile(file));
+
+            int port = StartServer(root);
+            Assert.False(NewClient(root, port, "c2s-key1", "s2c-key1").uploadFile(Path.Combine(root, "missing.txt")));
+            Assert.False(NewClient(root, port, "wrongkey", "wrongkey").uploadFile(file));
+            Assert.False(File.Exists(Path.Combine(root, "upload", "a.txt")));
+        }
+    }
+}
