@@ -39,14 +39,14 @@ namespace Fetch.Common.FileTransport
 			compXmlDoc.Load(sysCompFilePath);
 			// Children of ROOT are split by name: OPERATE holds Action mappings, BASE holds field
 			// mappings, and every other element is an enum translation table keyed by its own
-			// element name. Non-element children such as comments would fail the cast.
-			XmlNodeList nodes = compXmlDoc.SelectSingleNode("ROOT").ChildNodes;
+			// element name. Only element children are entries; comments are skipped.
+			XmlNodeList nodes = compXmlDoc.SelectSingleNode("ROOT").SelectNodes("*");
 			foreach(XmlNode node in nodes)
 			{
 				XmlElement nodeElement = (XmlElement)node;
 				if(nodeElement.Name.ToUpper() == "OPERATE")
 				{
-					XmlNodeList childList = nodeElement.ChildNodes;
+					XmlNodeList childList = nodeElement.SelectNodes("*");
 					foreach(XmlElement child in childList)
 					{
 						CommonComparison constCompa = new CommonComparison();
@@ -60,7 +60,7 @@ namespace Fetch.Common.FileTransport
 				}
 				if(nodeElement.Name.ToUpper() == "BASE")
 				{
-					XmlNodeList childList = nodeElement.ChildNodes;
+					XmlNodeList childList = nodeElement.SelectNodes("*");
 					foreach(XmlElement child in childList)
 					{
 						CommonComparison constCompa = new CommonComparison();
@@ -73,7 +73,7 @@ namespace Fetch.Common.FileTransport
 					continue;
 				}
 				EnumComparison enumComparison = new EnumComparison(nodeElement.Name,nodeElement.GetAttribute("TARGET"));
-				XmlNodeList xl = nodeElement.ChildNodes;
+				XmlNodeList xl = nodeElement.SelectNodes("*");
 				foreach(XmlElement child in xl)
 				{
 					enumComparison.Add(child.GetAttribute("NAME"),child.GetAttribute("TARGET"),"",child.GetAttribute("Agent"));
@@ -571,11 +571,8 @@ namespace Fetch.Common.FileTransport
 									{
 										case "System.Int32":
 										{
-											// This cast assumes the slot holds a string; an
-											// unfilled slot is null, which compares unequal to ""
-											// and then reaches int.Parse through ToString,
-											// throwing a NullReferenceException.
-											if(((string)objs[i]) == "")
+											// An unfilled slot (null) is empty, as "" is.
+											if(objs[i] == null || ((string)objs[i]) == "")
 												objs[i] = null;
 											else
 											{
@@ -601,7 +598,7 @@ namespace Fetch.Common.FileTransport
 										}
 										case "System.DateTime":
 										{
-											if(((string)objs[i]) == "")
+											if(objs[i] == null || ((string)objs[i]) == "")
 												objs[i] = null;
 											else
 											{
@@ -618,7 +615,7 @@ namespace Fetch.Common.FileTransport
 										}
 										case "System.Decimal":
 										{
-											if(((string)objs[i]) == "")
+											if(objs[i] == null || ((string)objs[i]) == "")
 												objs[i] = null;
 											else
 											{
@@ -635,9 +632,9 @@ namespace Fetch.Common.FileTransport
 										}
 										default:
 										{
-											// Unfilled slots are null here, so ToString throws for
-											// column types not listed above.
-											objs[i] = objs[i].ToString();
+											// An unfilled slot stays null, an empty value.
+											if(objs[i]!=null)
+												objs[i] = objs[i].ToString();
 											break;
 										}
 									}
@@ -739,8 +736,9 @@ namespace Fetch.Common.FileTransport
 				Attri attri = new Attri();
 				// Leaf text nodes arrive with a path like "PersonInfo|A|B|#text"; dropping the
 				// last segment leaves "PersonInfo|A|B", the key looked up in the BASE comparison
-				// list. A node name without "|" would make LastIndexOf return -1 and Substring
-				// throw.
+				// list. A node name without "|" is an element with no children: it has no fields.
+				if(nodeName.IndexOf("|") == -1)
+					return;
 				attri.Name = nodeName.Substring(0,nodeName.LastIndexOf("|"));
 				attri.Value = node.Value;
 				// Empty or missing leaf values are skipped entirely, so they never create an
@@ -768,6 +766,9 @@ namespace Fetch.Common.FileTransport
 								{
 									//对照列表里找到满足要求的值
 									Attri collegeAttri = getAgentAttri(cpcsec,xmlDoc,node);
+									// When no candidate's conditions hold, nothing is added.
+									if(collegeAttri == null)
+										return;
 									// Only the first BASE entry's Target is used as the field
 									// name, even when several entries share the same source name.
 									collegeAttri.Name = cpcs[0].Target;
@@ -837,10 +838,9 @@ namespace Fetch.Common.FileTransport
 							{
 								eleNode = xmlDoc.SelectSingleNode(a[0]);
 							}
-							// A path that selects nothing leaves eleNode null and this line
-							// throws.
-							string value = eleNode.InnerText;
-							if(value == a[1])
+							// A path that selects nothing leaves eleNode null: the condition
+							// does not hold.
+							if(eleNode != null && eleNode.InnerText == a[1])
 							{
 								flag ++;
 							}
