@@ -325,7 +325,7 @@ namespace Fetch.Common
 
 		public void ShowMessage(string msg, string caller, string returnCommand, string wait)
 		{
-			string temp = "if(ret==null)ret='';"+caller+".Command('"+returnCommand+"',ret,'"+wait+"');";
+			string temp = "var ret=window.alert('"+msg+"');if(ret==null)ret='';"+caller+".Command('"+returnCommand+"',ret,'"+wait+"');";
 			this.PutScript(temp);			
 		}
 		public void Confirm(string msg, string caller, string returnCommand, string wait)
