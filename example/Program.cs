@@ -26,13 +26,16 @@ namespace Example
             }
 
             Directory.CreateDirectory("temp");
+            // the name the server will store this upload under, as it works it out
+            string uploadPath = (string)serverConfigs.getConfigValue("127.0.0.1_UploadFilePath");
+            string stored = Tools.getFileName(uploadPath, Path.GetFileName(args[0]), 1) ?? Path.GetFileName(args[0]);
             Service1 service = new Service1("example");
             if (!service.uploadFile(args[0]))
             {
                 Console.WriteLine("the upload failed, see client.log");
                 return 1;
             }
-            string uploaded = Path.Combine((string)serverConfigs.getConfigValue("127.0.0.1_UploadFilePath"), Path.GetFileName(args[0]));
+            string uploaded = Path.Combine(uploadPath, stored);
             string decrypted = uploaded + ".decrypted";
             service.DesDecrypt(uploaded, decrypted, (string)serverConfigs.getConfigValue("127.0.0.1_FileDecKey"));
             bool same = File.ReadAllBytes(decrypted).SequenceEqual(File.ReadAllBytes(args[0]));

@@ -138,7 +138,7 @@ namespace Fetch.Common.FileTransport
             string[] filePaths = Directory.GetFiles(dirPath);
             foreach (string filePath in filePaths)
             {
-                if (getFileName(filePath, "\\") == fn)
+                if (Path.GetFileName(filePath) == fn)
                 {
                     fn = getFileEscapeExtension(fileName) + "(" + i + ")" + getFileExtension(fileName);
                     return getFileName(dirPath, fileName, fn, i = i + 1); ;

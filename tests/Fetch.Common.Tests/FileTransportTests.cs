@@ -49,23 +49,29 @@ namespace Fetch.Common.Tests
             return path;
         }
 
+        // Decrypts an uploaded file and checks that it holds the original
+        private static void AssertHolds(Service1 client, string uploaded, string original)
+        {
+            Assert.NotEqual(File.ReadAllBytes(original), File.ReadAllBytes(uploaded));
+            string decrypted = uploaded + ".decrypted";
+            Assert.True(client.DesDecrypt(uploaded, decrypted, FileKey));
+            Assert.Equal(File.ReadAllBytes(original), File.ReadAllBytes(decrypted));
+        }
+
         [Fact]
-        public void UploadStoresFileEncryptedAndASecondUploadSucceeds()
+        public void UploadStoresFileEncryptedAndASecondFileOfTheSameNameBeside()
         {
             string root = TestFolders.New();
             int port = StartServer(root);
             Service1 client = NewClient(root, port, "c2s-key1", "s2c-key1");
             string file = NewFile(root, "工资.txt", "二〇二六年十二月工资表：张三 5000 元");
-
             Assert.True(client.uploadFile(file));
-            string uploaded = Path.Combine(root, "upload", "工资.txt");
-            Assert.NotEqual(File.ReadAllBytes(file), File.ReadAllBytes(uploaded));
-            string decrypted = Path.Combine(root, "decrypted.txt");
-            Assert.True(client.DesDecrypt(uploaded, decrypted, FileKey));
-            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(decrypted));
 
-            Assert.True(client.uploadFile(NewFile(root, "second.txt", "again")));
-            Assert.True(File.Exists(Path.Combine(root, "upload", "second.txt")));
+            Directory.CreateDirectory(Path.Combine(root, "other"));
+            string second = NewFile(Path.Combine(root, "other"), "工资.txt", "二〇二六年十一月工资表：李四 4000 元");
+            Assert.True(client.uploadFile(second));
+            AssertHolds(client, Path.Combine(root, "upload", "工资.txt"), file);
+            AssertHolds(client, Path.Combine(root, "upload", "工资(1).txt"), second);
         }
 
         [Fact]
