@@ -28,7 +28,8 @@ namespace Example
             Directory.CreateDirectory("temp");
             // the name the server will store this upload under, as it works it out
             string uploadPath = (string)serverConfigs.getConfigValue("127.0.0.1_UploadFilePath");
-            string stored = Tools.getFileName(uploadPath, Path.GetFileName(args[0]), 1) ?? Path.GetFileName(args[0]);
+            string name = Path.GetFileName(args[0]);
+            string stored = Tools.getFileName(uploadPath, name, 1) ?? name;
             Service1 service = new Service1("example");
             if (!service.uploadFile(args[0]))
             {
