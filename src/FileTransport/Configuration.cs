@@ -57,7 +57,7 @@ namespace Fetch.Common.FileTransport
         /// <returns></returns>
         public object getValue()
         {
-            Type classType = Type.GetType(typer);
+            Type classType = Type.GetType(typer, true);
             return ToType(classType, value);
         }
         #endregion

@@ -46,6 +46,11 @@ namespace Fetch.Common.FileTransport
         /// </summary>
         private static readonly object fileLock = new object();
 
+        /// <summary>
+        /// 各消息类型（Logger的常量）对应的记录标记
+        /// </summary>
+        private static readonly int[] recordTypers = { RECORD_COMMON, RECORD_ERROR, RECORD_WARNNING, RECORD_FATAL };
+
 		/// <summary>
 		/// 要记录消息类型标记
 		/// </summary>
@@ -118,10 +123,15 @@ namespace Fetch.Common.FileTransport
                 //当日志消息长度大于10M时，建立备份，并清楚记录
                 if (flen > 10*1024*1024)
                 {
-                    File.Copy(logPath, Tools.getFileEscapeExtension(logPath)
+                    string backup = Tools.getFileEscapeExtension(logPath)
                         + DateTime.Now.Year.ToString()
                         + (DateTime.Now.Month > 9 ? DateTime.Now.Month.ToString() : ("0" + DateTime.Now.Month))
-                        + (DateTime.Now.Day > 9 ? DateTime.Now.Day.ToString() : "0" + DateTime.Now.Day) + ".log");
+                        + (DateTime.Now.Day > 9 ? DateTime.Now.Day.ToString() : "0" + DateTime.Now.Day);
+                    //当天已有备份时，以“(1)”、“(2)”等区分
+                    int n = 0;
+                    while (File.Exists(backup + (n > 0 ? "(" + n + ")" : "") + ".log"))
+                        n++;
+                    File.Copy(logPath, backup + (n > 0 ? "(" + n + ")" : "") + ".log");
 
                     File.Delete(logPath);
                     this.Clear();
@@ -150,7 +160,7 @@ namespace Fetch.Common.FileTransport
 			{
 				if(i==RECORD_ALL)			
 					return true;
-				if(i==typer)					
+				if(i==recordTypers[typer])					
 					return true;
 			}
 			return false;
@@ -186,7 +196,7 @@ namespace Fetch.Common.FileTransport
 		/// <returns></returns>
 		public int AddERROR(string msg)
 		{
-			return Add(RECORD_COMMON,msg);
+			return Add(Logger.ERROR,msg);
 		}
 
 

@@ -140,6 +140,9 @@ namespace Fetch.Common.FileTransport
             {
                 remoteEP = new IPEndPoint(IPAddress.Parse(serverIP),
                     serverPort);
+                //关闭上一次连接的套接字
+                if (this.socket != null)
+                    this.socket.Close();
                 this.socket = new Socket(AddressFamily.InterNetwork,
                     SocketType.Stream, ProtocolType.Tcp);
 
@@ -304,13 +307,20 @@ namespace Fetch.Common.FileTransport
                 byte[] buf = new byte[4098];
                 int len = 0;
                 logMessage.Add("开始上传文件:" + fileName);
-                while ((len = br.Read(buf, 0, buf.Length)) != 0)
+                try
                 {
-                    tcpClient.GetStream().Write(buf, 0, len);
+                    while ((len = br.Read(buf, 0, buf.Length)) != 0)
+                    {
+                        tcpClient.GetStream().Write(buf, 0, len);
+                    }
                 }
-                br.Close();
-                fs.Close();
-                tcpClient.Close();
+                finally
+                {
+                    br.Close();
+                    fs.Close();
+                    tcpClient.Close();
+                    File.Delete(tempFile);
+                }
                 logMessage.Add("上传文件" + fileName + "完毕!");
                 //通知服务器上传完毕，由服务器解密文件
                 msg = "<CODE>DOWNLOAD003</CODE><ARG>" + fileName + "</ARG>";

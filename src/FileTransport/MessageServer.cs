@@ -27,6 +27,9 @@ namespace Fetch.Common.FileTransport
 		
 		private TcpListener tcpListener = null;
 
+		//各线程共用文件监听对象时的锁
+		private readonly object fileReceiveLock = new object();
+
 		private LogMessage logMessage = null;
 
 		private ArrayList listenerThreads = null;
@@ -42,7 +45,6 @@ namespace Fetch.Common.FileTransport
                 this.logMessage = logMessage;
             else
             {
-                this.logMessage.AddERROR( "日志对象为空!");
                 throw new NullReferenceException( "日志对象为空!");
             }
             #endregion
@@ -195,7 +197,7 @@ namespace Fetch.Common.FileTransport
 					listenerThreads.Add( thread);
                     logMessage.Add("启动消息监听线程:" + thread.Name);
 					i++;
-                    threadCount++;
+                    Interlocked.Increment( ref threadCount);
                     threadIndex++;
 				}
                 #endregion
@@ -227,20 +229,22 @@ namespace Fetch.Common.FileTransport
                 if (( uploadPath == "")||( uploadPath == null))
                 {
                     logMessage.Add("线程【" + Thread.CurrentThread.Name + "】开始处理：客户机：【" + clientIPAddress + "】请求不在售予服务之列，请求被拒绝。");
-                    threadCount--;
+                    Interlocked.Decrement( ref threadCount);
                     return;
                 }
 				logMessage.Add( "线程:[" + Thread.CurrentThread.Name + "]"+"开始接受客户端:" + clientIPAddress + "的连接。");
 				proccessRequest( clientSocket, clientIPAddress);
-				threadCount--;
+				Interlocked.Decrement( ref threadCount);
 			}	
 			catch(Exception ex)
 			{
 				logMessage.AddFATAL("系统异常:" + "线程[" + Thread.CurrentThread.Name + "]" + ex.Message);
-				threadCount--;
+				Interlocked.Decrement( ref threadCount);
 			}
             finally
             {
+                if (clientSocket != null)
+                    clientSocket.Close();
                 logMessage.Add("线程【" + Thread.CurrentThread.Name  + "】：正常结束。");
                 //启动创建新线程的方法
                 startNewThread();
@@ -249,6 +253,8 @@ namespace Fetch.Common.FileTransport
 		#endregion
 		
 		#region 补充新线程方法
+		//各线程结束时依次补充，不让线程数超过监听线程数
+		[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		private void startNewThread()
 		{
             while (threadCount < listenerNum)
@@ -262,7 +268,7 @@ namespace Fetch.Common.FileTransport
                     currentThread.Start();
                     currentThread.Name = threadIndex.ToString();
                     logMessage.Add("线程【" + currentThread.Name  + "】：正常启动!");
-                    threadCount++;
+                    Interlocked.Increment( ref threadCount);
                     threadIndex++;
                 }
 				catch
@@ -304,12 +310,12 @@ namespace Fetch.Common.FileTransport
 		private bool proccessMessage( string msg, IPAddress clientIPAddress, Socket handler)
 		{
 			//获取消息代码
-			string msgCode = Tools.getCode( msg).Trim();
+			string msgCode = Tools.getCode( msg)?.Trim();
             //消息代码解析出错时
 			if ( msgCode == null)
 			{
 				logMessage.AddERROR( "线程【" + Thread.CurrentThread.Name + "】：来自客户端" + clientIPAddress + "的消息无法解析！");
-				string error = "<CODE>ERROR001</CODE>" + "<ARG>" + msg + "<ARG>";
+				string error = "<CODE>ERROR001</CODE>" + "<ARG>" + msg + "</ARG>";
                 sendMessageToClient( handler, error, clientIPAddress);
 				return false;
 			}
@@ -324,7 +330,7 @@ namespace Fetch.Common.FileTransport
                     if (args.Length <= 2)
                     {
                         logMessage.AddERROR("线程【" + Thread.CurrentThread.Name + "】：客户端" + clientIPAddress  + "上传请求消息格式无效！");
-                        string error = "<CODE>ERROR002</CODE>" + "<ARG>" + msg + "<ARG>";
+                        string error = "<CODE>ERROR002</CODE>" + "<ARG>" + msg + "</ARG>";
                         sendMessageToClient(handler, error, clientIPAddress);
                         return false;
                     }
@@ -389,17 +395,20 @@ namespace Fetch.Common.FileTransport
 			TcpClient tcpClient = null;
 			FileStream fileStream = null;
 			BinaryWriter binaryWriter = null;
+			bool fileReceiveLocked = false;
 			logMessage.Add( "线程【" + Thread.CurrentThread.Name + "】：开始建立文件监听...");
 			string path = Path.Combine( uploadPath, fileName);
 			if ( isInsideDirectory( uploadPath, path) == false)
 			{
 				logMessage.AddERROR( "线程【" + Thread.CurrentThread.Name + "】：客户端" + clientIPAddress + "上传的文件名" + fileName + "无效！");
-				string error = "<CODE>DOWNLOAD004</CODE><ARG>" + fileName + "</CODE>";
+				string error = "<CODE>DOWNLOAD004</CODE><ARG>" + fileName + "</ARG>";
 				sendMessageToClient( handler, error, clientIPAddress);
 				return false;
 			}
 			try
 			{
+				//一次只让一个线程使用文件监听对象，直至接收完毕
+				Monitor.Enter( fileReceiveLock, ref fileReceiveLocked);
 				//若文件监听对象还没创建
 				if ( tcpListener == null)
 				{
@@ -453,7 +462,7 @@ namespace Fetch.Common.FileTransport
                         if ((new FileInfo(path).Length == fileSize) && (sourceMD5Code == fileMD5Code))
                         {
                             logMessage.Add("线程【" + Thread.CurrentThread.Name  + "】：文件" + fileName + "验证成功！");
-                            string result = "<CODE>DOWNLOAD003</CODE><ARG>" + fileName + "</CODE>";
+                            string result = "<CODE>DOWNLOAD003</CODE><ARG>" + fileName + "</ARG>";
                             sendMessageToClient(handler, result, clientIPAddress);
                             logMessage.Add("线程【" + Thread.CurrentThread.Name  + "】：客户端" + clientIPAddress + "上传文件:" + fileName + "成功！");
                             if (fileStream != null)
@@ -463,7 +472,7 @@ namespace Fetch.Common.FileTransport
                         else
                         {
                             logMessage.AddERROR("线程【" + Thread.CurrentThread.Name + "】：文件" + fileName + "验证失败！");
-                            string result = "<CODE>DOWNLOAD004</CODE><ARG>" + fileName + "</CODE>";
+                            string result = "<CODE>DOWNLOAD004</CODE><ARG>" + fileName + "</ARG>";
                             sendMessageToClient(handler, result, clientIPAddress);
                             logMessage.Add("线程【" + Thread.CurrentThread.Name + "】：客户端" + clientIPAddress + "上传文件:" + fileName + "失败！");
                             if (fileStream != null)
@@ -502,7 +511,7 @@ namespace Fetch.Common.FileTransport
 				if ( tcpListener != null)
 					tcpListener.Stop();
 				logMessage.AddERROR( "线程【" + Thread.CurrentThread.Name + "】：接收客户端" + clientIPAddress + "上传文件" + fileName + "数据过程中发生异常：" + e.Message);
-                string result = "<CODE>DOWNLOAD004</CODE><ARG>" + fileName + "</CODE>";
+                string result = "<CODE>DOWNLOAD004</CODE><ARG>" + fileName + "</ARG>";
                 sendMessageToClient(handler, result, clientIPAddress);
 				try
 				{
@@ -520,6 +529,8 @@ namespace Fetch.Common.FileTransport
 					binaryWriter.Close();
 				if ( tcpClient != null)
 					tcpClient.Close();
+				if ( fileReceiveLocked)
+					Monitor.Exit( fileReceiveLock);
 			}
 		}
 		#endregion
@@ -604,7 +615,6 @@ namespace Fetch.Common.FileTransport
             }
             catch
             {
-                threadCount--;
                 return false;
             }
         }
@@ -623,7 +633,7 @@ namespace Fetch.Common.FileTransport
                     length = handler.Receive( buffer);
                     result = System.Text.Encoding.UTF8.GetString(buffer, 0, length);
                     //如果消息为分段消息则继续读取
-                    while (handler.Available != 0)
+                    while (!result.EndsWith("<EOF>"))
                     {
                         length = handler.Receive(buffer);
                         if (length == 0)
@@ -644,7 +654,6 @@ namespace Fetch.Common.FileTransport
             }
             catch (Exception ex)
             {
-                threadCount--;
                 logMessage.AddERROR("线程【" + Thread.CurrentThread.Name + "】：获取客户端" + clientIPAddress + "消息发生异常：" + ex.Message);
                 return null;
             }
@@ -661,7 +670,6 @@ namespace Fetch.Common.FileTransport
             }
             catch (Exception ex)
             {
-                threadCount--;
 				logMessage.AddERROR("<CODE>ERROR013</CODE>" + "<ARG>" + ex.Message + "</ARG>");
                 return null;
             }
@@ -677,7 +685,6 @@ namespace Fetch.Common.FileTransport
             }
             catch (Exception ex)
             {
-                threadCount--;
                 logMessage.AddERROR("线程【" + Thread.CurrentThread.Name + "】：解密消息发生异常:" + ex.Message);
                 return null;
             }

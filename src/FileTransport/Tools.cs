@@ -82,15 +82,21 @@ namespace Fetch.Common.FileTransport
             MD5CryptoServiceProvider get_md5 = new MD5CryptoServiceProvider();
 
             FileStream get_file = new FileStream(filepath, FileMode.Open, System.IO.FileAccess.Read, FileShare.Read, 8192);
-            get_md5.ComputeHash(get_file);
+            try
+            {
+                get_md5.ComputeHash(get_file);
+            }
+            finally
+            {
+                get_file.Close();
+            }
 
             byte[] tmp = get_md5.Hash;
             StringBuilder sb = new StringBuilder();
             foreach (byte b in tmp)
             {
-                sb.Append(string.Format("{0:X1}", b));
+                sb.Append(string.Format("{0:X2}", b));
             }
-            get_file.Close();
             return sb.ToString();
         }
         public static string getFileExtension(string fileName)

@@ -42,6 +42,12 @@ namespace Fetch.Common.Tests
             Assert.False(Tools.isDate("2026-12"));
             Assert.False(Tools.isDate("abc"));
             Assert.Equal(20260105, Tools.parseDateToInt("2026-1-5"));
+
+            // every byte of the digest takes two hex digits
+            string file = Path.Combine(TestFolders.New(), "a.txt");
+            File.WriteAllText(file, "人员名单");
+            using (MD5 md5 = MD5.Create())
+                Assert.Equal(BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(file))).Replace("-", ""), Tools.createFileMD5Code(file));
         }
 
         [Fact]
@@ -92,6 +98,29 @@ namespace Fetch.Common.Tests
             Assert.Equal("disk full", ((Logger)errors[0]).Msg);
             Assert.Equal(3, log.getPeriodLogs(before, DateTime.Now.AddSeconds(1)).Count);
             Assert.Empty(log.getPeriodLogs(before.AddDays(-2), before.AddDays(-1)));
+
+            // Scale records the chosen kinds alone
+            log.Scale = new int[] { LogMessage.RECORD_ERROR };
+            log.AddERROR("read failed");
+            log.AddFATAL("no disk");
+            log.Add("idle");
+            log.Scale = new int[] { LogMessage.RECORD_FATAL };
+            log.AddFATAL("no memory");
+            log.AddERROR("write failed");
+            Assert.Equal(2, log.getERRORLogs().Count);
+            Assert.Equal("no memory", ((Logger)log.getFATALLogs()[0]).Msg);
+            Assert.Equal(5, File.ReadAllLines(path).Length);
+
+            // a log over 10 MB moves to a backup named by the day, a second time beside the first
+            log.Scale = new int[] { LogMessage.RECORD_ALL };
+            for (int i = 0; i < 2; i++)
+            {
+                using (FileStream f = File.OpenWrite(path))
+                    f.SetLength(10 * 1024 * 1024 + 1);
+                log.Add("after backup " + i);
+                Assert.Single(File.ReadAllLines(path));
+            }
+            Assert.Equal(2, Directory.GetFiles(Path.GetDirectoryName(path), "run2*.log").Length);
         }
     }
 }

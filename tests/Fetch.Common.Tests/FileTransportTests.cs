@@ -1,6 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Fetch.Common.FileTransport;
 using Xunit;
 
@@ -75,6 +80,42 @@ namespace Fetch.Common.Tests
         }
 
         [Fact]
+        public void ClientsUploadingAtOnceEachStoreTheirOwnFile()
+        {
+            string root = TestFolders.New();
+            int port = StartServer(root);
+            for (int round = 0; round < 5; round++)
+            {
+                string[] files = "abcd".Select(c => NewFile(root, round + c.ToString() + ".txt", new string(c, 100000))).ToArray();
+                Task<bool>[] uploads = files.Select(f => Task.Run(() => NewClient(root, port, "c2s-key1", "s2c-key1").uploadFile(f))).ToArray();
+                Assert.True(uploads.All(u => u.Result));
+                foreach (string f in files)
+                    AssertHolds(NewClient(root, port, "c2s-key1", "s2c-key1"), Path.Combine(root, "upload", Path.GetFileName(f)), f);
+            }
+        }
+
+        [Fact]
+        public void ServerReadsAMessageSentInPartsAnswersAndClosesTheConnection()
+        {
+            string root = TestFolders.New();
+            int port = StartServer(root);
+            DESSecret des = new DESSecret();
+            byte[] msg = Encoding.UTF8.GetBytes("<MSG>" + des.DesEncrypt("<CODE>UPLOAD001</CODE><ARG>a.txt</ARG>", "c2s-key1") + "</MSG><EOF>");
+            using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
+                socket.ReceiveTimeout = 10000;
+                socket.Connect(IPAddress.Loopback, port);
+                socket.Send(msg, 0, 10, SocketFlags.None);
+                Thread.Sleep(300);
+                socket.Send(msg, 10, msg.Length - 10, SocketFlags.None);
+                byte[] buf = new byte[4096];
+                string reply = Encoding.UTF8.GetString(buf, 0, socket.Receive(buf));
+                Assert.Equal("ERROR002", Tools.getCode(des.DesDecrypt(Tools.getArgs(reply, "MSG")[0], "s2c-key1")));
+                Assert.Equal(0, socket.Receive(buf));
+            }
+        }
+
+        [Fact]
         public void UploadFailsWithoutServerMissingFileOrWrongKeys()
         {
             string root = TestFolders.New();
@@ -82,9 +123,21 @@ namespace Fetch.Common.Tests
             Assert.False(NewClient(root, TestConfig.FreePort(), "c2s-key1", "s2c-key1").uploadFile(file));
 
             int port = StartServer(root);
-            Assert.False(NewClient(root, port, "c2s-key1", "s2c-key1").uploadFile(Path.Combine(root, "missing.txt")));
+            Service1 client = NewClient(root, port, "c2s-key1", "s2c-key1");
+            Assert.False(client.uploadFile(Path.Combine(root, "missing.txt")));
             Assert.False(NewClient(root, port, "wrongkey", "wrongkey").uploadFile(file));
             Assert.False(File.Exists(Path.Combine(root, "upload", "a.txt")));
+
+            // the client's next upload releases its earlier connection; each of the three server
+            // threads ends once, and one new thread takes its place
+            Assert.True(client.uploadFile(file));
+            string log = Path.Combine(root, "server.log");
+            Func<string, int> count = text => File.ReadAllLines(log).Count(l => l.Contains(text));
+            for (int i = 0; i < 100 && count("正常结束") < 3; i++)
+                Thread.Sleep(100);
+            Thread.Sleep(300);
+            Assert.Equal(3, count("正常结束"));
+            Assert.Equal(3, count("正常启动"));
         }
     }
 }
