@@ -124,6 +124,12 @@ namespace Fetch.Common
 				isNew = false;
 			}
 
+			string cid = this.page.GetCommandParam()["MyAjaxID"];
+			if(cid!=null && cid!="")
+			{
+				this.ClientControlID = cid;
+			}
+
 			//开启一次MyAjax操作
 			this.XmlOutput = new XmlDocument();
 			this.XmlOutput.Load(new StringReader("<root xmlns:bk='urn:samples'></root>" ));
@@ -325,18 +331,18 @@ namespace Fetch.Common
 
 		public void ShowMessage(string msg, string caller, string returnCommand, string wait)
 		{
-			string temp = "var ret=window.alert('"+msg+"');if(ret==null)ret='';"+caller+".Command('"+returnCommand+"',ret,'"+wait+"');";
+			string temp = "var ret=window.alert('"+HttpUtility.JavaScriptStringEncode(msg)+"');if(ret==null)ret='';"+caller+".Command('"+returnCommand+"',ret,'"+wait+"');";
 			this.PutScript(temp);			
 		}
 		public void Confirm(string msg, string caller, string returnCommand, string wait)
 		{
 			string cmd="if(window.confirm('{0}')){1}.Command('{2}','true','{3}');else{{{1}.Command('{2}','false','{3}');}}";
-			this.PutScript (string.Format(cmd, msg, caller, returnCommand, wait));
+			this.PutScript (string.Format(cmd, HttpUtility.JavaScriptStringEncode(msg), caller, returnCommand, wait));
 		}
 		public void InputBox(string msg, string defaultValue, string caller, string returnCommand, string wait)
 		{
 			string temp = "var ret= window.prompt('{0}','{1}');{2}.Command('{3}',ret,'{4}');";
-			this.PutScript (string.Format(temp, msg, defaultValue, caller, returnCommand, wait));
+			this.PutScript (string.Format(temp, HttpUtility.JavaScriptStringEncode(msg), HttpUtility.JavaScriptStringEncode(defaultValue), caller, returnCommand, wait));
 		}
 
 		//XML输出操作
@@ -399,12 +405,6 @@ namespace Fetch.Common
 		private bool LoadFromCommandParam()
 		{
 			Guid key;
-			string cid = this.page.GetCommandParam()["MyAjaxID"];
-			if(cid!=null && cid!="")
-			{
-				this.ClientControlID = cid;
-			}
-
 			string cmd = this.page.GetCommandParam()["Command"];
 			string cid2 = this.page.GetCommandParam()["AjaxKey"];
 			

@@ -106,7 +106,7 @@ namespace Fetch.Common
 			{
 				System.Web.UI.HtmlControls.HtmlTableRow tr = new System.Web.UI.HtmlControls.HtmlTableRow();
 				ExcelTable.Rows.Add(tr);
-				for (int j=1;j<=Cols.Length;j++) if (Cols[j-1].IsKey && DataMatrix[i,j].ToString()!="")
+				for (int j=1;j<=Cols.Length;j++) if (Cols[j-1].Visible&&Cols[j-1].IsKey && DataMatrix[i,j].ToString()!="")
 					{
 						System.Web.UI.HtmlControls.HtmlTableCell td = new System.Web.UI.HtmlControls.HtmlTableCell();
 						int cs = 1;
@@ -356,7 +356,7 @@ namespace Fetch.Common
 					wc.Attributes.Add("selection","0");
 					wc.Style.Add("overflow","hidden");
 					if (CssKey != "") td.Attributes.Add("class",CssKey);
-					wc.Style.Add("width", Cols[j].DispLen.ToString());
+					wc.Style.Add("width", (Cols[j].DispLen*AscWidth).ToString());
 					if (Cols[j].HasDispCol) wc.Attributes.Add("datafld","col" + (j+Cols.Length));
 					else wc.Attributes.Add("datafld","col" + j);
 					td.Controls.Add(wc);
@@ -381,7 +381,7 @@ namespace Fetch.Common
 				l.Text = TitleMatrix[1,i].ToString();
 				td.Controls.Add(l);
 				td.Attributes["NOWRAP"] = "false";
-				if (CssTitle != "") td.Attributes.Add("class",CssKeyTitle);
+				if (CssKeyTitle != "") td.Attributes.Add("class",CssKeyTitle);
 				td.Style.Add("height",(TitleMatrix.RowCount*TitleRowHeight).ToString());
 				td.Style.Add("width",(Cols[i-1].DispLen*AscWidth).ToString());
 				td.Style.Add("overflow","hidden");

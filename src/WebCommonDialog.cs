@@ -100,7 +100,7 @@ namespace Fetch.Common
 				sb.Append(page.Request.ApplicationPath);
 				sb.Append(DisplayPage);
 
-				Random r = new Random();
+				Random r = new Random(Guid.NewGuid().GetHashCode());
 				int rndId =r.Next();
 				MessageObject messageObject =new MessageObject();
 				messageObject.Text=text;
@@ -150,8 +150,8 @@ namespace Fetch.Common
 			sb.Append("						window.setTimeout('WebCommonDialog_Message()',"+Timeout+");\r\n");
 			sb.Append("						return;\r\n");
 			sb.Append("					}\r\n");
-			sb.Append("					alert('"+text.Replace("\r\n","\\r\\n")+"');");
-			sb.Append("				}catch(e){alert(e.descript);}\r\n");
+			sb.Append("					alert('"+HttpUtility.JavaScriptStringEncode(text)+"');");
+			sb.Append("				}catch(e){alert(e.message);}\r\n");
 			sb.Append("			}\r\n");
 			
 			sb.Append("			WebCommonDialog_Message();\r\n");
@@ -191,7 +191,7 @@ namespace Fetch.Common
 			sb.Append("					}\r\n");
 			sb.Append("				window.showModalDialog('"+url+"',null,'"+
 				"scroll=no; center: Yes; help: No; resizable: No; status: No;');//url\r\n");
-			sb.Append("				}catch(e){alert(e.descript);}\r\n");
+			sb.Append("				}catch(e){alert(e.message);}\r\n");
 			sb.Append("			}\r\n");
 			
 			sb.Append("			WebCommonDialog_Message();\r\n");

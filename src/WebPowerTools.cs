@@ -12,6 +12,8 @@ namespace Fetch.Common
 		public static string GetQueryStringByUTF8(Page page,string paramName)
 		{
 			string ret = page.Request.QueryString[paramName];
+			if(ret == null)
+				return null;
 			byte[] b =System.Text.Encoding.Default.GetBytes(ret);
 			ret =System.Web.HttpUtility.UrlDecode(b,System.Text.Encoding.UTF8);
 			return ret;

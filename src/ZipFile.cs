@@ -47,6 +47,7 @@ namespace Fetch.Common
 			}
 		}
 		ArrayList Files =new ArrayList();
+		Hashtable Texts =new Hashtable();//压缩时加入的文本，名称对应内容
 		long pai=4096;//每次压缩固定大小4kByte
 		long TotalLength=0;//总压缩次数
 		long ZippedLength=0;//已压缩次数
@@ -66,7 +67,7 @@ namespace Fetch.Common
 			string _shotname=string.Empty;
 			if(unzipdir!=string.Empty&&_filename.StartsWith(unzipdir))
 			{
-                _shotname = _filename.Replace(unzipdir, "");
+                _shotname = _filename.Substring(unzipdir.Length);
 				 if(_shotname.StartsWith(@"\"))
 					_shotname=_shotname.Substring(1);
 			}
@@ -81,7 +82,7 @@ namespace Fetch.Common
 				entry.Size = fs.Length;
 				entry.DateTime = System.DateTime.Now;
 				s.PutNextEntry(entry);
-				long count=fs.Length/pai+1;
+				long count=(fs.Length+pai-1)/pai+1;
 				int i=0;
 				try
 				{
@@ -133,7 +134,7 @@ namespace Fetch.Common
 			try
 			{
 				FileStream fs = File.OpenRead(_filename);
-				long count=fs.Length/pai+1;
+				long count=(fs.Length+pai-1)/pai+1;
 				TotalLength+=count;
 				fs.Close();
 				Files.Add(_filename);
@@ -159,7 +160,7 @@ namespace Fetch.Common
 		/// </summary>
 		public void AddText(string _filename,string _text)
 		{
-			this.addText(this.s,_filename,_text);
+			Texts[_filename]=_text;
 		}
 		public void Unzip()
 		{
@@ -183,20 +184,22 @@ namespace Fetch.Common
 					{
 						try
 						{
-							FileStream streamWriter = File.Create(fileName);
-							int size = 2048;
-							byte[] data = new byte[2048];
-							while (true)
+							using(FileStream streamWriter = File.Create(fileName))
 							{
-								size = zipIn.Read(data, 0, data.Length);
-								if (size > 0)
-									streamWriter.Write(data, 0, size);
-								else
+								int size = 2048;
+								byte[] data = new byte[2048];
+								while (true)
 								{
-									break;
+									size = zipIn.Read(data, 0, data.Length);
+									if (size > 0)
+										streamWriter.Write(data, 0, size);
+									else
+									{
+										break;
+									}
 								}
+								streamWriter.Close();
 							}
-							streamWriter.Close();
 
 						}
 						catch
@@ -227,6 +230,8 @@ namespace Fetch.Common
 				string filename=(string)Files[i];
 				this.addFile(filename);
 			}
+			foreach(DictionaryEntry text in Texts)
+				this.addText(this.s,(string)text.Key,(string)text.Value);
 			FinishZip();
 		}
 		#region IBackgroundTask 成员

@@ -57,6 +57,7 @@ namespace Fetch.Common.Tests
             Assert.Contains("datafld=\"col1\"", data);
             Assert.Contains("datafld=\"col2\"", data);
             Assert.Contains("datafld=\"col0\"", Render(builder.TblKey));
+            Assert.Contains("width:" + builder.Cols[0].DispLen * builder.AscWidth + ";", Render(builder.TblKey));
         }
 
         [Fact]
@@ -72,6 +73,14 @@ namespace Fetch.Common.Tests
             Assert.Equal("980.00", builder.ExcelTable.Rows[2].Cells[0].InnerText);
             Assert.Equal("20", builder.ExcelTable.Rows[2].Cells[1].Attributes["x:num"]);
             Assert.Contains("<td", Render(builder.ExcelTable));
+
+            // a hidden key column has neither title nor data cells
+            builder = NewBuilder();
+            builder.Cols[0].Visible = false;
+            builder.ExcelTable = new HtmlTable();
+            builder.DrawExcelTable();
+            Assert.Equal(2, builder.ExcelTable.Rows[1].Cells.Count);
+            Assert.Equal("1200.50", builder.ExcelTable.Rows[1].Cells[0].InnerText);
         }
     }
 }

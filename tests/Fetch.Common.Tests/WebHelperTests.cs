@@ -17,6 +17,7 @@ namespace Fetch.Common.Tests
         {
             string message = Host.Request("Dialog.aspx", "");
             Assert.Contains("alert('It s saved');", message);
+            Assert.Contains(@"alert('C:\\pay\nsaved');", Host.Request("Dialog.aspx", "msg=C%3A%5Cpay%0Asaved"));
 
             string error = Host.Request("Dialog.aspx", "kind=error");
             Match url = Regex.Match(error, @"showModalDialog\('/salary/Common/Dialog/WebDialogErrorCover\.aspx\?CacheId=(CommDialogMessage_\d+)'");
@@ -37,6 +38,7 @@ namespace Fetch.Common.Tests
             // decodes queries with another encoding; Mono's UrlDecode of raw bytes takes them as Latin-1
             string page = Host.Request("Tools.aspx", "name=%25E5%25BC%25A0%25E4%25B8%2589");
             Assert.StartsWith("name=张三;", page);
+            Assert.StartsWith("name=;", Host.Request("Tools.aspx", ""));
             Assert.Equal(1, Count(page, "<script language=\"javascript\">var ApplicationRootPath='/salary'</script>"));
             Assert.Equal(1, Count(page, "<script language=\"javascript\" src=\"/salary/js/Common.js\"></script>"));
             Assert.Equal(1, Count(page, "<LINK href='/salary/css/Salary.css' rel=stylesheet>"));
@@ -79,7 +81,7 @@ namespace Fetch.Common.Tests
         {
             string key = Guid.NewGuid().ToString();
             string first = Host.Request("Ajax.aspx", "AjaxKey=" + key);
-            Assert.StartsWith("isNew=True;command=;param=;pay=;<root xmlns:bk=\"urn:samples\"><State State=\"Error\" Message=\"5L+d5a2Y5aSx6LSl\" Detail=\"56OB55uY5bey5ruh\" />", first);
+            Assert.StartsWith("isNew=True;command=;param=;pay=;client=__myAjax;<root xmlns:bk=\"urn:samples\"><State State=\"Error\" Message=\"5L+d5a2Y5aSx6LSl\" Detail=\"56OB55uY5bey5ruh\" />", first);
             Assert.Contains("<node target=\"total\" mode=\"innerHTML\"><![CDATA[<b>5000</b>]]></node>", first);
             Assert.Contains("<node target=\"name\" mode=\"innerText\"><![CDATA[张三]]></node>", first);
             Assert.Contains("<node target=\"amount\" mode=\"value\"><![CDATA[5000]]></node>", first);
@@ -100,6 +102,8 @@ namespace Fetch.Common.Tests
 
             Host.Request("Ajax.aspx", "evict=1&AjaxKey=" + key);
             Assert.StartsWith("isNew=False;command=again;param=;pay=5000;", Host.Request("Ajax.aspx", "Command=again&AjaxKey=" + key));
+            Assert.StartsWith("isNew=False;command=again;param=;pay=5000;client=grid;", Host.Request("Ajax.aspx", "Command=again&MyAjaxID=grid&AjaxKey=" + key));
+            Assert.Contains(";client=grid;", Host.Request("Ajax.aspx", "MyAjaxID=grid&AjaxKey=" + Guid.NewGuid()));
 
             Assert.StartsWith("isNew=True;command=;param=;pay=;", Host.Request("Ajax.aspx", "Command=recalc&AjaxKey=not-a-guid"));
             Assert.Contains("MyAjax发现异常", Host.Request("AjaxCaller.aspx", "AjaxKey=" + Guid.NewGuid()));

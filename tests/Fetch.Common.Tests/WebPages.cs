@@ -17,7 +17,7 @@ namespace Fetch.Common.Tests
             if (Request["kind"] == "error")
                 dialog.ShowError("保存失败", new InvalidOperationException("磁盘已满"));
             else
-                dialog.ShowMessage("It's saved");
+                dialog.ShowMessage(Request["msg"] ?? "It's saved");
         }
     }
 
@@ -117,7 +117,7 @@ namespace Fetch.Common.Tests
                 return;
             }
             MyAjajHelper helper = new MyAjajHelper(this, Path.Combine(Request.PhysicalApplicationPath, "ajax"));
-            Response.Write("isNew=" + helper.isNew + ";command=" + command + ";param=" + helper.GetCommandParam() + ";pay=" + helper["pay"] + ";");
+            Response.Write("isNew=" + helper.isNew + ";command=" + command + ";param=" + helper.GetCommandParam() + ";pay=" + helper["pay"] + ";client=" + helper.ClientControlID + ";");
             if (Request["Command"] != null)
                 return;
             helper["pay"] = "5000";

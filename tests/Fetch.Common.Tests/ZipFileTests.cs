@@ -20,6 +20,7 @@ namespace Fetch.Common.Tests
             zip.Unzipdir = source;
             zip.BackgroundTaskID = Guid.NewGuid();
             zip.AddFolder(source);
+            zip.AddText("readme.txt", "工资说明");
             zip.Run();
 
             ZipFile unzip = new ZipFile();
@@ -28,6 +29,7 @@ namespace Fetch.Common.Tests
             unzip.Unzip();
             Assert.Equal("工资表", File.ReadAllText(Path.Combine(root, "target", "a.txt")));
             Assert.Equal("second", File.ReadAllText(Path.Combine(root, "target", "sub", "b.txt")));
+            Assert.Equal("工资说明", File.ReadAllText(Path.Combine(root, "target", "readme.txt")));
         }
 
         [Fact]
