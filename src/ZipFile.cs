@@ -180,7 +180,7 @@ namespace Fetch.Common
 						continue;
 					Directory.CreateDirectory(directoryName);
 
-					if (fileName != string.Empty)
+					if (Path.GetFileName(theEntry.Name) != string.Empty)
 					{
 						try
 						{
@@ -202,8 +202,9 @@ namespace Fetch.Common
 							}
 
 						}
-						catch
+						catch(Exception ex)
 						{
+							throw new Exception("解压"+theEntry.Name+"失败。"+ex.Message);
 						}
 					}
 

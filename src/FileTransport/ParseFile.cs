@@ -248,7 +248,8 @@ namespace Fetch.Common.FileTransport
 								}
 								case "System.Decimal":
 								{
-									colType = " decimal";
+									// 不指定小数位数时Jet的decimal没有小数部分
+									colType = " decimal(28,10)";
 									break;
 								}
 								default:
@@ -275,7 +276,7 @@ namespace Fetch.Common.FileTransport
 						}
 						for (int j=0;j<dt.Rows.Count;j++)
 						{
-							string cmdText = "insert into "+ dt.TableName +" ("+ rt +") values (";
+							string cmdText = "insert into ["+ dt.TableName +"] ("+ rt +") values (";
 							myOleDbCommand = new OleDbCommand();
 							for (int k = 0;k<dt.Columns.Count;k++)
 							{
@@ -323,6 +324,13 @@ namespace Fetch.Common.FileTransport
 			}
 			catch(Exception e)
 			{
+				//出错时关闭数据库连接，不占用数据库文件
+				if(oleDbConnection1 != null)
+				{
+					oleDbConnection1.Close();
+					oleDbConnection1.Dispose();
+					oleDbConnection1 = null;
+				}
 				throw e;
 			}
 
@@ -561,7 +569,7 @@ namespace Fetch.Common.FileTransport
 									// state is always written as 0 whatever the source held.
 									objs[i] = 0;
 								}
-								else if(dt.Columns[i].ColumnName == "sort_index" && Tools.isDate(objs[i].ToString()))
+								else if(dt.Columns[i].ColumnName == "sort_index" && objs[i] != null && Tools.isDate(objs[i].ToString()))
 								{
 									objs[i] = Tools.parseDateToInt((string)objs[i]);
 								}

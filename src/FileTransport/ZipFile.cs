@@ -53,6 +53,7 @@ namespace Fetch.Common.FileTransport
         private int level = 6;
         private string unzipdir = string.Empty;
         private ArrayList Files = new ArrayList();
+        private Hashtable Texts = new Hashtable();//压缩时加入的文本，名称对应内容
         private ICSharpCode.SharpZipLib.Zip.ZipOutputStream s;
         private long pai = 4096;
         private long TotalLength = 0;
@@ -85,7 +86,7 @@ namespace Fetch.Common.FileTransport
             string path2 = "";
             if (unzipdir != string.Empty && _filename.StartsWith(unzipdir))
             {
-                path2 = _filename.Replace(unzipdir, "");
+                path2 = _filename.Substring(unzipdir.Length);
                 if (path2.StartsWith(@"\"))
                 {
                     path2 = path2.Substring(1);
@@ -201,7 +202,7 @@ namespace Fetch.Common.FileTransport
         /// <param name="_text"></param>
         public void AddText(string _filename, string _text)
         {
-            addText(s, _filename, _text);
+            Texts[_filename] = _text;
         }
         /// <summary>
         /// 解压文件
@@ -225,31 +226,33 @@ namespace Fetch.Common.FileTransport
                     }
                     //生成解压目录
                     Directory.CreateDirectory(directoryName);
-                    //解压文件到指定的目录
-                    if (fileName != String.Empty)
+                    //解压文件到指定的目录，目录条目只生成目录
+                    if (Path.GetFileName(entry.Name) != String.Empty)
                     {
                         try
                         {
-                            FileStream streamWriter = File.Create(fileName);
-                            int size = 2048;
-                            byte[] data = new byte[2048];
-                            while (true)
+                            using (FileStream streamWriter = File.Create(fileName))
                             {
-                                size = stream.Read(data, 0, data.Length);
-                                if (size > 0)
+                                int size = 2048;
+                                byte[] data = new byte[2048];
+                                while (true)
                                 {
-                                    streamWriter.Write(data, 0, size);
+                                    size = stream.Read(data, 0, data.Length);
+                                    if (size > 0)
+                                    {
+                                        streamWriter.Write(data, 0, size);
+                                    }
+                                    else
+                                    {
+                                        break;
+                                    }
                                 }
-                                else
-                                {
-                                    break;
-                                }
+                                streamWriter.Close();
                             }
-                            streamWriter.Close();
                         }
-                        catch (Exception)
+                        catch (Exception e)
                         {
-                            continue;
+                            throw new Exception("解压" + entry.Name + "失败。" + e.Message);
                         }
                     }
                 }
@@ -276,13 +279,22 @@ namespace Fetch.Common.FileTransport
         {
 
             CreateZip();
-            for (int j = 0; j < Files.Count; j++)
+            try
             {
-                String f = (String)Files[j];
-                addFile(f);
+                for (int j = 0; j < Files.Count; j++)
+                {
+                    String f = (String)Files[j];
+                    addFile(f);
+                }
+                foreach (DictionaryEntry text in Texts)
+                {
+                    addText(s, (string)text.Key, (string)text.Value);
+                }
             }
-
-            FinishZip();
+            finally
+            {
+                FinishZip();
+            }
         }
         /// <summary>
         /// 执行压缩

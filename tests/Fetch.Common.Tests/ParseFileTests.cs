@@ -33,7 +33,8 @@ namespace Fetch.Common.Tests
         {
             // P1 has two job titles beside single Int32, DateTime, Decimal and Double fields, a
             // title whose Agent path selects nothing, and a sex whose only candidate's condition
-            // fails; P2 has no fields; the comparison file holds comments everywhere
+            // fails; P2 has no fields; the comparison file holds comments everywhere; JobInfo's
+            // sort_index has no Key
             string root = TestFolders.New();
             ParseFile parser = new ParseFile(Data("comparison.xml"), Data("template.xml"));
             Exception e = Assert.Throws<Exception>(() => parser.parseFile(Data("package.xml"), root));

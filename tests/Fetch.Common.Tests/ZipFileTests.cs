@@ -43,6 +43,7 @@ namespace Fetch.Common.Tests
             zip.Zipname = Path.Combine(root, "data.zip");
             zip.Password = "secret";
             zip.AddFile(file);
+            zip.AddText("readme.txt", "人员说明");
             zip.Zip();
 
             Fetch.Common.FileTransport.ZipFile unzip = new Fetch.Common.FileTransport.ZipFile();
@@ -51,6 +52,12 @@ namespace Fetch.Common.Tests
             unzip.Unzipdir = Path.Combine(root, "out");
             unzip.Unzip();
             Assert.Equal("人员信息", File.ReadAllText(Path.Combine(root, "out", "data.mdb")));
+            Assert.Equal("人员说明", File.ReadAllText(Path.Combine(root, "out", "readme.txt")));
+
+            // an entry that cannot be written fails the unzip
+            unzip.Unzipdir = Path.Combine(root, "taken");
+            Directory.CreateDirectory(Path.Combine(root, "taken", "data.mdb"));
+            Assert.Contains("data.mdb", Assert.ThrowsAny<Exception>(() => unzip.Unzip()).Message);
         }
     }
 
