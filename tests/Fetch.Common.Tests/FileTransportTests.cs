@@ -131,8 +131,12 @@ namespace Fetch.Common.Tests
             // the client's next upload releases its earlier connection; each of the three server
             // threads ends once, and one new thread takes its place
             Assert.True(client.uploadFile(file));
-            string log = Path.Combine(root, "server.log");
-            Func<string, int> count = text => File.ReadAllLines(log).Count(l => l.Contains(text));
+            // the log is read as the server's threads write it
+            Func<string, int> count = text =>
+            {
+                using (StreamReader r = new StreamReader(new FileStream(Path.Combine(root, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return r.ReadToEnd().Split('\n').Count(l => l.Contains(text));
+            };
             for (int i = 0; i < 100 && count("正常结束") < 3; i++)
                 Thread.Sleep(100);
             Thread.Sleep(300);
