@@ -128,10 +128,10 @@ namespace Fetch.Common.FileTransport
                         + (DateTime.Now.Month > 9 ? DateTime.Now.Month.ToString() : ("0" + DateTime.Now.Month))
                         + (DateTime.Now.Day > 9 ? DateTime.Now.Day.ToString() : "0" + DateTime.Now.Day);
                     //当天已有备份时，以“(1)”、“(2)”等区分
-                    int n = 0;
-                    while (File.Exists(backup + (n > 0 ? "(" + n + ")" : "") + ".log"))
-                        n++;
-                    File.Copy(logPath, backup + (n > 0 ? "(" + n + ")" : "") + ".log");
+                    string backupName = backup + ".log";
+                    for (int n = 1; File.Exists(backupName); n++)
+                        backupName = backup + "(" + n + ").log";
+                    File.Copy(logPath, backupName);
 
                     File.Delete(logPath);
                     this.Clear();

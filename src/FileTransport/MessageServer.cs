@@ -638,8 +638,6 @@ namespace Fetch.Common.FileTransport
                         length = handler.Receive(buffer);
                         if (length == 0)
                             break;
-                        else if(result.EndsWith("<EOF>")) 
-                            break;
                         result += System.Text.Encoding.UTF8.GetString( buffer, 0 , length);
                     }
                     result  = Tools.getArgs( result, "MSG")[0];
