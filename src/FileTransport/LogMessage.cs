@@ -174,7 +174,7 @@ namespace Fetch.Common.FileTransport
 		/// <returns></returns>
 		public int Add(string msg)
 		{
-			return Add(RECORD_ALL,msg);
+			return Add(Logger.COMMON,msg);
 		}
 
 
@@ -185,7 +185,7 @@ namespace Fetch.Common.FileTransport
 		/// <returns></returns>
 		public int AddWARNNING(string msg)
 		{
-			return Add(RECORD_WARNNING,msg);
+			return Add(Logger.WARNNING,msg);
 		}
 
 
