@@ -20,7 +20,7 @@ namespace Fetch.Common
                 return;
             
             if (sb.Length != 0)
-                sb.Append(" AND ( ").Append(clause.ToString()).Append(" ) ");
+                sb.Append(" AND ( ").Append(clause).Append(" ) ");
 			else
 				sb.Append(" ( ").Append(clause).Append(" ) ");
 		}

@@ -147,7 +147,7 @@ namespace Fetch.Common.FileTransport
                 if (Path.GetFileName(filePath) == fn)
                 {
                     fn = getFileEscapeExtension(fileName) + "(" + i + ")" + getFileExtension(fileName);
-                    return getFileName(dirPath, fileName, fn, i = i + 1); ;
+                    return getFileName(dirPath, fileName, fn, i + 1);
                 }
             }
             return fn;
