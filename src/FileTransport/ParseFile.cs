@@ -162,10 +162,9 @@ namespace Fetch.Common.FileTransport
 			{
 				string personID = personNode.GetAttribute("PersonID");
 				string personTransID = personNode.GetAttribute("TransID");
-				object obj=getOperator(personNode.GetAttribute("Action"));
-				if(obj!=null)
+				CommonComparison personOper=getOperator(personNode.GetAttribute("Action"));
+				if(personOper!=null)
 				{
-					CommonComparison personOper =  (CommonComparison)obj;
 					Person newPerson = new Person(personID,DeptID,personOper.Target,personTransID);
 					newPerson.DeptInfo=deptList;
 					getXmlNodes(myDoc,personNode,newPerson.PersonInfo,personNode.Name);
